@@ -1131,6 +1131,11 @@ namespace LorroZo.Sockets
             return EqualTo((QSSTCPClient)obj); // returns Boolean
         }
 
+        private bool EqualTo(QSSTCPClient other)
+        {
+            return ((IEquatable<QSSTCPClient>)this).Equals(other);
+        }
+
         bool IEquatable<QSSTCPClient>.Equals(QSSTCPClient other)
         {
             bool r = false;

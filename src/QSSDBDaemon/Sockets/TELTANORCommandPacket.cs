@@ -13,8 +13,8 @@ namespace LorroZo.Sockets
         }
 
         public TELTANORCommandPacket(TELTANORPacketTypes packetType, string appName, string moduleName,
-            string taskName, string cmd, string opt, string sts, string msg, bool encrypt,
-            bool compress) : base(packetType)
+            string taskName, string cmd, string opt, string sts, string msg, bool encrypt = false,
+            bool compress = false) : base(packetType)
         {
             _commandInfo = new TELTANORCommandInfo(appName, moduleName, taskName, cmd, opt, sts,
                 msg, encrypt, compress);

@@ -20,7 +20,9 @@ namespace LorroZo.Sockets
         {
             Startup = 1,
             ApplicationCommand = 2,
-            KeepAlivePulse = 3
+            KeepAlivePulse = 3,
+            Command = 4,
+            Data = 5
         }
 
         byte[] _dataBuffer;

@@ -1,0 +1,48 @@
+using Xunit;
+
+namespace LorroZo.Sockets.Tests
+{
+    public class ModGlobalTests : GlobalStateTest
+    {
+        [Theory]
+        [InlineData("AAAAABBBCDDDDDDDDDE xx", 15)]
+        [InlineData("abcdef", 6)]
+        public void CompressThenDecompressGivesTheTextBack(string text, int compressedLength)
+        {
+            string length = "";
+            string packed = modGlobal.Compress(text, ref length);
+            int count = int.Parse(length);
+
+            Assert.Equal(compressedLength, count);
+            Assert.Equal(text, modGlobal.Decompress(ref packed, ref count));
+        }
+
+        [Fact]
+        public void SetKeyPicksKeysByOffsetAndWrapsPastNumKeys()
+        {
+            for (int i = 1; i <= 4; i++)
+            {
+                modGlobal.EncryptionKeys.Add(i, "KEY" + i);
+            }
+            modGlobal.GlobalSocketKeys.NumKeys = 4;
+            modGlobal.GlobalSocketKeys.KeyIndex1 = 1;
+            modGlobal.GlobalSocketKeys.KeyIndex2 = 3;
+
+            modGlobal.SetKey(1, 2);
+
+            Assert.Equal("KEY3", modGlobal.GlobalSocketKeys.KeyString1);
+            Assert.Equal("KEY2", modGlobal.GlobalSocketKeys.KeyString2);
+        }
+
+        [Fact]
+        public void StripSentinelsRemovesThemOnlyWhenSet()
+        {
+            Assert.Equal("{#S#body#E#}", modGlobal.StripSentinels("{#S#body#E#}"));
+
+            modGlobal.GlobalSocketKeys.StartSentinel = "{#S#";
+            modGlobal.GlobalSocketKeys.EndSentinel = "#E#}";
+
+            Assert.Equal("body", modGlobal.StripSentinels("{#S#body#E#}"));
+        }
+    }
+}
