@@ -18,6 +18,48 @@ namespace LorroZo.Sockets.Tests
         }
 
         [Fact]
+        public void CompressThenDecompressGivesBackRunsLongerThan127()
+        {
+            string text = "x" + new string('z', 200) + "y";
+            string length = "";
+            string packed = modGlobal.Compress(text, ref length);
+            int count = int.Parse(length);
+
+            Assert.Equal(5, count);
+            Assert.Equal(text, modGlobal.Decompress(ref packed, ref count));
+        }
+
+        [Fact]
+        public void ByteArrayAndStringConversionsRoundTripAllByteValues()
+        {
+            byte[] all = new byte[256];
+            for (int i = 0; i < all.Length; i++)
+            {
+                all[i] = (byte)i;
+            }
+
+            string text = modGlobal.ByteArrayToString(all);
+
+            Assert.Equal(256, text.Length);
+            Assert.Equal(all, modGlobal.StringToByteArrayASCII(text));
+        }
+
+        [Fact]
+        public void EncryptThenDecryptGivesTheTextBack()
+        {
+            string encrypted = "";
+            string decrypted = "";
+            int length = 0;
+
+            Assert.Equal(0, modGlobal.EncryptString("Attack at dawn!", ref encrypted, "FIRSTKEY01", "SECOND  "));
+            Assert.DoesNotContain("Attack", encrypted);
+            Assert.Equal(0, modGlobal.DecryptString(encrypted, ref decrypted, ref length, "FIRSTKEY01", "SECOND  "));
+
+            Assert.Equal("Attack at dawn!", decrypted);
+            Assert.Equal(15, length);
+        }
+
+        [Fact]
         public void SetKeyPicksKeysByOffsetAndWrapsPastNumKeys()
         {
             for (int i = 1; i <= 4; i++)

@@ -33,6 +33,21 @@ namespace LorroZo.Sockets.Tests
         }
 
         [Fact]
+        public void EncryptedCommandLeavesEncryptedAndReadsBackClear()
+        {
+            modGlobal.GlobalSocketKeys.KeyString1 = "FIRSTKEY01";
+            modGlobal.GlobalSocketKeys.KeyString2 = "SECOND  ";
+            var packet = new TELTANORCommandPacket(TELTANORDataPacketBase.TELTANORPacketTypes.ApplicationCommand,
+                "QCC", "QCC", "GENERAL", "05", "01", "", "A secret message", true, false);
+
+            string sent = modGlobal.ByteArrayToString(packet.ReadPacketBytes());
+
+            Assert.Equal("Y", sent.Substring(36, 1));
+            Assert.DoesNotContain("secret", sent);
+            Assert.Equal("A secret message", new TELTANORCommandInfo(sent).Message);
+        }
+
+        [Fact]
         public void DataPacketWritesAtOffsetAndRefusesOversizedData()
         {
             var packet = new TELTANORCommandPacket(TELTANORDataPacketBase.TELTANORPacketTypes.Data, "");

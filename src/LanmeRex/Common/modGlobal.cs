@@ -15,23 +15,21 @@ namespace LorroZo.Sockets
         internal const int SERVER_THREAD_SLEEP_INTERVAL = 0;
 
         [DllImport("TELTANOREncrypt.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        static extern Int64 TELTANOREncryptString([MarshalAs(UnmanagedType.VBByRefStr)]
-ref String Salt, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String from, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String into, ref Int64 slen, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String strEN_KeyString1, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String strEN_KeyString2);
+        static extern Int64 TELTANOREncryptString(String Salt, byte[] from, [In, Out] byte[] into, ref Int64 slen,
+String strEN_KeyString1, String strEN_KeyString2);
 
         [DllImport("TELTANOREncrypt.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        static extern Int64 TELTANORDecryptString([MarshalAs(UnmanagedType.VBByRefStr)]
-ref String Salt, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String from, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String into, ref Int64 slen, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String strEN_KeyString1, [MarshalAs(UnmanagedType.VBByRefStr)]
-ref String strEN_KeyString2);
+        static extern Int64 TELTANORDecryptString(String Salt, byte[] from, [In, Out] byte[] into, ref Int64 slen,
+String strEN_KeyString1, String strEN_KeyString2);
         internal static SortedList<int, string> EncryptionKeys = new SortedList<int, string>();
 
         internal static LorroZo.Sockets.GlobalObjects.TCPSocketKeys GlobalSocketKeys = new LorroZo.Sockets.GlobalObjects.TCPSocketKeys();
+
+        static modGlobal()
+        {
+            // Strings.Chr and Strings.Asc need the Windows code pages for characters above 127
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
 
         internal static string GetFixedLengthString(string theString, int totalLength, char paddingChar, bool PadRight = true)
         {
@@ -331,7 +329,9 @@ ref String strEN_KeyString2);
 
                 try
                 {
-                    Sval = TELTANOREncryptString(ref salt1, ref unencrypted, ref encrypted, ref NoBytes, ref encryptionKey1, ref encryptionKey2);
+                    byte[] into = StringToByteArrayASCII(encrypted);
+                    Sval = TELTANOREncryptString(salt1, StringToByteArrayASCII(unencrypted), into, ref NoBytes, encryptionKey1, encryptionKey2);
+                    encrypted = ByteArrayToString(into);
                     //finally add the length of the text onto the front
                     opEncryptedString = strLen.ToString().PadLeft(4, '0') + salt1 + encrypted;
                 }
@@ -365,8 +365,9 @@ ref String strEN_KeyString2);
 
                 try
                 {
-                    Sval = TELTANORDecryptString(ref Salt1, ref sTemp, ref DecryptedString, ref intLength, ref encryptionKey1, ref encryptionKey2);
-                    DecryptedString = DecryptedString.Substring(0, DecryptedStringLength);
+                    byte[] into = StringToByteArrayASCII(DecryptedString);
+                    Sval = TELTANORDecryptString(Salt1, StringToByteArrayASCII(sTemp), into, ref intLength, encryptionKey1, encryptionKey2);
+                    DecryptedString = ByteArrayToString(into).Substring(0, DecryptedStringLength);
                 }
                 catch (Exception ex)
                 {
