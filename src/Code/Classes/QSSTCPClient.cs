@@ -445,7 +445,7 @@ namespace LorroZo.Sockets
 
                                 _initialized = false;
 
-                                var sk = modGlobal.GlobalSocketKeys;
+                                var sk = ProcessFirstResponse(R);
                                 sk.SERVER_VERSION = this.ServerVersion;
                                 sk.SERVER_VERSION_INFO = this.ServerVersionInfo;
 
@@ -453,6 +453,11 @@ namespace LorroZo.Sockets
                                 if (ccea != null)
                                 {
                                     ccea(this, sk);
+                                }
+
+                                if (this.ProcessEncryptionKeys)
+                                {
+                                    CheckKeyFile();
                                 }
                                 break;
 
@@ -862,7 +867,7 @@ namespace LorroZo.Sockets
 
         }
 
-        internal bool SendToServer(TELTANORCommandPacket packet)
+        public bool SendToServer(TELTANORCommandPacket packet)
         {
 
             // This subroutine writes a byte buffer to the socket.
