@@ -150,9 +150,9 @@ namespace LorroZo.Sockets.Stubs
         private static void Send(NetworkStream stream, TELTANORCommandInfo info, bool compress, bool encrypt)
         {
             string length = string.Empty;
-            string packed = modGlobal.Compress(info.Message, ref length);
+            string packed = compress ? modGlobal.Compress(info.Message, ref length) : info.Message;
             info.CompressData = "N";
-            if (compress && packed.Length < info.Message.Length)
+            if (packed.Length < info.Message.Length)
             {
                 info.Message = packed;
                 info.CompressedLength = length;

@@ -80,9 +80,11 @@ namespace LorroZo.Sockets.Tests
         public void KeyExchangePicksTwoKeysOfTheServerFile()
         {
             using var server = new StandInServer();
-            QSSTCPClient client = ConnectWithKeys(server);
+            QSSTCPClient client = NewClient();
+            client.Connect("127.0.0.1", server.Port, null);
+            Next(_connected);
 
-            GlobalObjects.TCPSocketKeys keys = modGlobal.GlobalSocketKeys;
+            GlobalObjects.TCPSocketKeys keys = Next(_connected);
             Assert.Contains(keys.KeyString1.TrimEnd(), StandInServer.Keys);
             Assert.Contains(keys.KeyString2.TrimEnd(), StandInServer.Keys);
             Assert.False(client.ProcessEncryptionKeys);
