@@ -48,6 +48,32 @@ namespace LorroZo.Sockets.Tests
             return client;
         }
 
+        // Plays a server's version step and acknowledgement, announcing numKeys keys, and hands back the server's end of the connection.
+        private TcpClient Handshake(TcpListener listener, QSSTCPClient client, int numKeys)
+        {
+            client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null);
+            TcpClient peer = listener.AcceptTcpClient();
+            peer.GetStream().ReadTimeout = (int)Wait.TotalMilliseconds;
+            Write(peer, new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "00", "0100Fake server", false, false).ToString());
+            Read(peer);
+            Write(peer, new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "01", "{-#-S-#-#-E-#-}-000001" + numKeys.ToString("0000"), false, false).ToString());
+            Next(_connected);
+            return peer;
+        }
+
+        private static void Write(TcpClient peer, string text)
+        {
+            byte[] bytes = modGlobal.StringToByteArrayASCII(text);
+            peer.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        private static TELTANORCommandInfo Read(TcpClient peer)
+        {
+            byte[] buffer = new byte[9000];
+            int count = peer.GetStream().Read(buffer, 0, buffer.Length);
+            return new TELTANORCommandInfo(modGlobal.ByteArrayToString(buffer[..count]));
+        }
+
         public override void Dispose()
         {
             foreach (QSSTCPClient client in _clients)
@@ -90,6 +116,28 @@ namespace LorroZo.Sockets.Tests
         }
 
         [Fact]
+        public void KeyExchangeWithOneKeyRequestsThatKey()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using TcpClient peer = Handshake(listener, NewClient(), 1);
+                TELTANORCommandInfo keyFileRequest = Read(peer);
+                Assert.Equal("0201", keyFileRequest.Cmd + keyFileRequest.OPT);
+                Write(peer, new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "02", "01", "00", "ONLYKEY001", false, false).ToString()
+                    + new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "02", "03", "00", " ", false, false).ToString());
+
+                TELTANORCommandInfo request = Read(peer);
+                Assert.Equal(new[] { "02", "02", "00010001" }, new[] { request.Cmd, request.OPT, request.Message });
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void EncryptedCommandIsSentAndAnsweredInClear()
         {
             using var server = new StandInServer();
@@ -117,6 +165,34 @@ namespace LorroZo.Sockets.Tests
             TELTANORCommandPacket answer = Next(_received);
             Assert.Equal(text, answer.Message);
             Assert.True(int.Parse(answer.CommandInfo.CompressedLength) < text.Length);
+        }
+
+        [Fact]
+        public void PacketsBehindOneWhoseHandlerThrowsStillArrive()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                QSSTCPClient client = NewClient();
+                client.ProcessEncryptionKeys = false;
+                client.DataReceived += (sender, packet) =>
+                {
+                    _received.Add(packet);
+                    throw new InvalidOperationException("handler failed");
+                };
+                using TcpClient peer = Handshake(listener, client, 16);
+
+                Write(peer, new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "05", "01", "00", "first", false, false).ToString()
+                    + new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "05", "01", "00", "second", false, false).ToString());
+
+                Assert.Equal("first", Next(_received).Message);
+                Assert.Equal("second", Next(_received).Message);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

@@ -57,6 +57,7 @@ namespace LorroZo.Sockets.Tests
 
             Assert.Equal("Attack at dawn!", decrypted);
             Assert.Equal(15, length);
+            Assert.Equal(-1, modGlobal.DecryptString(encrypted.Substring(0, 20), ref decrypted, ref length, "FIRSTKEY01", "SECOND  "));
         }
 
         [Fact]

@@ -714,27 +714,37 @@ namespace LorroZo.Sockets
                                 ProjectData.ClearProjectError();
                             }
 
-                            var dre = this.DataReceivedEvent;
-                            if (dre != null)
+                            try
                             {
-                                dre(this, cpacket);
-                            }
-
-                            if (this.ProcessEncryptionKeys)
-                            {
-                                var csa1 = this.ClientStatusUpdateEvent;
-                                if (csa1 != null)
+                                var dre = this.DataReceivedEvent;
+                                if (dre != null)
                                 {
-                                    csa1(this, "Encryption Cmd: " + cpacket.Cmd + " Opt: " + cpacket.Opt + " status: " + cpacket.Status);
+                                    dre(this, cpacket);
                                 }
 
-                                if (string.Compare(cpacket.Cmd, "02") == 0)
+                                if (this.ProcessEncryptionKeys)
                                 {
-                                    if ("01020304".Contains(cpacket.Opt))
+                                    var csa1 = this.ClientStatusUpdateEvent;
+                                    if (csa1 != null)
                                     {
-                                        ProcessEncryptionPackets(cpacket);
+                                        csa1(this, "Encryption Cmd: " + cpacket.Cmd + " Opt: " + cpacket.Opt + " status: " + cpacket.Status);
+                                    }
+
+                                    if (string.Compare(cpacket.Cmd, "02") == 0)
+                                    {
+                                        if ("01020304".Contains(cpacket.Opt))
+                                        {
+                                            ProcessEncryptionPackets(cpacket);
+                                        }
                                     }
                                 }
+                            }
+                            catch (Exception ex)
+                            {
+                                // A subscriber's failure must not end the processor and lose the buffered packets
+                                ProjectData.SetProjectError(ex);
+                                Exception lex = ex;
+                                ProjectData.ClearProjectError();
                             }
 
                             recvBuffer = recvBuffer.Substring(termPos);
@@ -1105,16 +1115,16 @@ namespace LorroZo.Sockets
                 VBMath.Randomize();
                 int r = (int)Math.Round(VBMath.Rnd());
 
-                modGlobal.GlobalSocketKeys.KeyIndex1 = (int)Math.Ceiling((VBMath.Rnd() * modGlobal.GlobalSocketKeys.NumKeys)) + 1;
+                modGlobal.GlobalSocketKeys.KeyIndex1 = (int)Math.Floor((VBMath.Rnd() * modGlobal.GlobalSocketKeys.NumKeys)) + 1;
 
                 do
                 {
                     VBMath.Randomize();
                     r = (int)Math.Round(VBMath.Rnd());
 
-                    modGlobal.GlobalSocketKeys.KeyIndex2 = (int)Math.Ceiling((VBMath.Rnd() * modGlobal.GlobalSocketKeys.NumKeys)) + 1;
+                    modGlobal.GlobalSocketKeys.KeyIndex2 = (int)Math.Floor((VBMath.Rnd() * modGlobal.GlobalSocketKeys.NumKeys)) + 1;
                 }
-                while (modGlobal.GlobalSocketKeys.KeyIndex2 == modGlobal.GlobalSocketKeys.KeyIndex1);
+                while (modGlobal.GlobalSocketKeys.KeyIndex2 == modGlobal.GlobalSocketKeys.KeyIndex1 && modGlobal.GlobalSocketKeys.NumKeys > 1);
 
                 var p = new TELTANORCommandPacket(TELTANORDataPacketBase.TELTANORPacketTypes.Data, "QCC", "QCC", "GENERAL", "02", "02", "", modGlobal.GlobalSocketKeys.KeyIndex1.ToString().PadLeft(4, '0') + modGlobal.GlobalSocketKeys.KeyIndex2.ToString().PadLeft(4, '0'));
                 this.SendToServer(p);

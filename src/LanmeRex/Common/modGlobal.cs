@@ -361,6 +361,11 @@ String strEN_KeyString1, String strEN_KeyString2);
                 Int64 intLength = (long)System.Math.Round(Conversion.Fix((DecryptedStringLength + 7) / 8 * 1.0F) * 8);
                 string Salt1 = Strings.Mid(OriginalString, 5, 8);
                 string sTemp = Strings.Mid(OriginalString, 13, (int)intLength);
+                if (sTemp.Length < intLength)
+                {
+                    // The cipher text is shorter than its length prefix announces
+                    return -1;
+                }
                 DecryptedString = new string(' ', checked((int)intLength));
 
                 try
