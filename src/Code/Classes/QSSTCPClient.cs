@@ -35,7 +35,7 @@ namespace LorroZo.Sockets
         private object _listenLock = new object();
         private object _disconnectLock = new object();
 
-        private ConcurrentBag<string> _dataBuffer = new ConcurrentBag<string>();
+        private ConcurrentQueue<string> _dataBuffer = new ConcurrentQueue<string>();
         private Int32 _packetsReceivedCount = 0;
 
         private object _dataQueueLock = new object();
@@ -611,7 +611,7 @@ namespace LorroZo.Sockets
             // REMARKS
             // • This message is called by the Listen thread to push data onto the processing queue.
 
-            // Example producer/consumer queue implemented using concurrent bag
+            // Example producer/consumer queue implemented using concurrent queue
             try
             {
                 if (dataBytes == null)
@@ -631,7 +631,7 @@ namespace LorroZo.Sockets
 
                 string strDataBytes = modGlobal.ByteArrayToString(byteBlockCopy);
 
-                this._dataBuffer.Add(strDataBytes);
+                this._dataBuffer.Enqueue(strDataBytes);
 
                 StartBufferProcessor();
             }
@@ -683,7 +683,7 @@ namespace LorroZo.Sockets
                     {
 
                         string rData = string.Empty;
-                        this._dataBuffer.TryTake(out rData);
+                        this._dataBuffer.TryDequeue(out rData);
 
                         recvBuffer += rData;
 
@@ -691,7 +691,7 @@ namespace LorroZo.Sockets
                         while (termPos >= 0)
                         {
 
-                            termPos += this.SentinelLength; //includes the ending sentinel size
+                            termPos += this.EndSentinel.Length; //includes the ending sentinel size
 
                             string packetBuffer = recvBuffer.Substring(0, termPos);
 
@@ -1143,7 +1143,7 @@ namespace LorroZo.Sockets
 
         public override bool Equals(object obj) // overriden equals from Object implementation
         {
-            return EqualTo((QSSTCPClient)obj); // returns Boolean
+            return EqualTo(obj as QSSTCPClient); // returns Boolean
         }
 
         private bool EqualTo(QSSTCPClient other)

@@ -226,7 +226,7 @@ namespace LorroZo.Sockets
                     }
                     if (Message.Length < (recSize * dataLen) & (recSize != 0) & (dataLen != 0))
                     {
-                        Message = Strings.Left(Message + Strings.Space(recSize), recSize * dataLen);
+                        Message = Strings.Left(Message + Strings.Space(recSize * dataLen), recSize * dataLen);
                     }
                     CompressData = "N";
                 }
@@ -271,6 +271,9 @@ namespace LorroZo.Sockets
                 CompressData = "N";
                 Encrypt = "N";
             }
+
+            // The message may go out compressed or encrypted, but stays clear here for a later call
+            string clearMessage = Message;
 
             if (CompressData.Equals("Y"))
             {
@@ -323,6 +326,7 @@ namespace LorroZo.Sockets
             sb.Append(Message);
             sb.Append(modGlobal.GlobalSocketKeys.EndSentinel);
 
+            Message = clearMessage;
             return sb.ToString();
         }
 
