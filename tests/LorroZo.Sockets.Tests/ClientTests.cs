@@ -49,10 +49,20 @@ namespace LorroZo.Sockets.Tests
         }
 
         // Plays a server's version step and acknowledgement, announcing numKeys keys, and hands back the server's end of the connection.
-        private TcpClient Handshake(TcpListener listener, QSSTCPClient client, int numKeys)
+        private TcpClient Handshake(QSSTCPClient client, int numKeys)
         {
-            client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null);
-            TcpClient peer = listener.AcceptTcpClient();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            TcpClient peer;
+            try
+            {
+                client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null);
+                peer = listener.AcceptTcpClient();
+            }
+            finally
+            {
+                listener.Stop();
+            }
             peer.GetStream().ReadTimeout = (int)Wait.TotalMilliseconds;
             Write(peer, new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "00", "0100Fake server", false, false).ToString());
             Read(peer);
@@ -118,23 +128,14 @@ namespace LorroZo.Sockets.Tests
         [Fact]
         public void KeyExchangeWithOneKeyRequestsThatKey()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
-            {
-                using TcpClient peer = Handshake(listener, NewClient(), 1);
-                TELTANORCommandInfo keyFileRequest = Read(peer);
-                Assert.Equal("0201", keyFileRequest.Cmd + keyFileRequest.OPT);
-                Write(peer, new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "02", "01", "00", "ONLYKEY001", false, false).ToString()
-                    + new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "02", "03", "00", " ", false, false).ToString());
+            using TcpClient peer = Handshake(NewClient(), 1);
+            TELTANORCommandInfo keyFileRequest = Read(peer);
+            Assert.Equal("0201", keyFileRequest.Cmd + keyFileRequest.OPT);
+            Write(peer, new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "02", "01", "00", "ONLYKEY001", false, false).ToString()
+                + new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "02", "03", "00", " ", false, false).ToString());
 
-                TELTANORCommandInfo request = Read(peer);
-                Assert.Equal(new[] { "02", "02", "00010001" }, new[] { request.Cmd, request.OPT, request.Message });
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            TELTANORCommandInfo request = Read(peer);
+            Assert.Equal(new[] { "02", "02", "00010001" }, new[] { request.Cmd, request.OPT, request.Message });
         }
 
         [Fact]
@@ -170,29 +171,20 @@ namespace LorroZo.Sockets.Tests
         [Fact]
         public void PacketsBehindOneWhoseHandlerThrowsStillArrive()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            QSSTCPClient client = NewClient();
+            client.ProcessEncryptionKeys = false;
+            client.DataReceived += (sender, packet) =>
             {
-                QSSTCPClient client = NewClient();
-                client.ProcessEncryptionKeys = false;
-                client.DataReceived += (sender, packet) =>
-                {
-                    _received.Add(packet);
-                    throw new InvalidOperationException("handler failed");
-                };
-                using TcpClient peer = Handshake(listener, client, 16);
+                _received.Add(packet);
+                throw new InvalidOperationException("handler failed");
+            };
+            using TcpClient peer = Handshake(client, 16);
 
-                Write(peer, new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "05", "01", "00", "first", false, false).ToString()
-                    + new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "05", "01", "00", "second", false, false).ToString());
+            Write(peer, new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "05", "01", "00", "first", false, false).ToString()
+                + new TELTANORCommandInfo("QCC", "QCC", "GENERAL", "05", "01", "00", "second", false, false).ToString());
 
-                Assert.Equal("first", Next(_received).Message);
-                Assert.Equal("second", Next(_received).Message);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            Assert.Equal("first", Next(_received).Message);
+            Assert.Equal("second", Next(_received).Message);
         }
 
         [Fact]
