@@ -80,12 +80,12 @@ namespace LorroZo.Sockets
             {
                 get
                 {
-                    int lngRetVal = 0;
+                    int retVal = 0;
                     if (!(string.IsNullOrEmpty(this.StartSentinel)))
                     {
-                        lngRetVal = this.StartSentinel.Length;
+                        retVal = this.StartSentinel.Length;
                     }
-                    return lngRetVal;
+                    return retVal;
                 }
             }
 

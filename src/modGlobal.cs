@@ -33,11 +33,11 @@ String strEN_KeyString1, String strEN_KeyString2);
 
         internal static string GetFixedLengthString(string theString, int totalLength, char paddingChar, bool PadRight = true)
         {
-            string lngRetVal = string.Empty;
+            string retVal = string.Empty;
             if (theString == null)
             {
                 // if our input is null, just repeat the padding character totalLength times
-                lngRetVal = new string(paddingChar, totalLength);
+                retVal = new string(paddingChar, totalLength);
             }
             else
             {
@@ -45,11 +45,11 @@ String strEN_KeyString1, String strEN_KeyString2);
                 {
                     if (PadRight)
                     {
-                        lngRetVal = theString.PadRight(totalLength, paddingChar);
+                        retVal = theString.PadRight(totalLength, paddingChar);
                     }
                     else
                     {
-                        lngRetVal = theString.PadLeft(totalLength, paddingChar);
+                        retVal = theString.PadLeft(totalLength, paddingChar);
                     }
 
                 }
@@ -58,7 +58,7 @@ String strEN_KeyString1, String strEN_KeyString2);
 
                 }
             }
-            return lngRetVal;
+            return retVal;
         }
 
         internal static string Compress(string strStringin, ref string strCompLen4)
@@ -391,19 +391,19 @@ String strEN_KeyString1, String strEN_KeyString2);
         ///<returns>The equivalent string</returns>
         internal static string ByteArrayToString(byte[] byteArray)
         {
-            var lngRetVal = string.Empty;
+            var retVal = string.Empty;
             try
             {
-                if (byteArray == null) { return lngRetVal; }
+                if (byteArray == null) { return retVal; }
                 var sb = new StringBuilder(byteArray.Length);
                 Array.ForEach(byteArray, b => sb.Append(Strings.Chr(b)));
-                lngRetVal = sb.ToString();
+                retVal = sb.ToString();
             }
             catch (Exception ex)
             {
 
             }
-            return lngRetVal;
+            return retVal;
         }
 
         ///<summary>This function converts a string to a byte[]object</summary>
@@ -411,21 +411,21 @@ String strEN_KeyString1, String strEN_KeyString2);
         ///<returns>The equivalent byte array</returns>
         internal static byte[] StringToByteArrayASCII(string str)
         {
-            byte[] lngRetVal = null;
+            byte[] retVal = null;
             if (str != null)
             {
                 try
                 {
-                    lngRetVal = new byte[checked(str.Length - 1 + 1)];
+                    retVal = new byte[checked(str.Length - 1 + 1)];
                     int i = 0;
-                    Array.ForEach(str.ToCharArray(), c => lngRetVal[i++] = Convert.ToByte(Strings.Asc(c)));
+                    Array.ForEach(str.ToCharArray(), c => retVal[i++] = Convert.ToByte(Strings.Asc(c)));
                 }
                 catch (Exception ex)
                 {
 
                 }
             }
-            return lngRetVal;
+            return retVal;
         }
 
 

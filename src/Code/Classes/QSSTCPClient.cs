@@ -45,7 +45,7 @@ namespace LorroZo.Sockets
         private Boolean _ProcessEncryptionKeys;
 
         // True until the server version exchange after connecting has completed
-        private Boolean _initialized = true;
+        private Boolean _initializing = true;
 
         #endregion
 
@@ -402,7 +402,7 @@ namespace LorroZo.Sockets
             // After that, received data is read and pushed onto the processing buffer
             // until it can be processed by the buffer processor thread.
 
-            string R = string.Empty;
+            string responseText = string.Empty;
             int recvQueueLen = 0;
             byte[] recvBytes = new byte[9000];
 
@@ -417,14 +417,14 @@ namespace LorroZo.Sockets
 
                     Array.Copy(recvBytes, recvBuffer, recvQueueLen);
 
-                    if (_initialized)
+                    if (_initializing)
                     {
                         //This section tests server version for after initial connection
 
-                        R = modGlobal.ByteArrayToString(recvBuffer);
-                        var q = new TELTANORCommandInfo(R);
+                        responseText = modGlobal.ByteArrayToString(recvBuffer);
+                        var response = new TELTANORCommandInfo(responseText);
 
-                        switch (q.Status)
+                        switch (response.Status)
                         {
                             case "00":
 
@@ -432,9 +432,9 @@ namespace LorroZo.Sockets
                                 //with the session id.
 
                                 string sessionid = modGlobal.GlobalSocketKeys.SessionID + "WCF is great";
-                                this.ServerVersion = q.Message.Substring(0, 4);
-                                this.ServerVersionInfo = q.Message.Substring(4);
-                                var p = new TELTANORCommandPacket(TELTANORDataPacketBase.TELTANORPacketTypes.Command, "QQCC", "QCC", "XDS", q.Cmd, q.OPT, q.Status, sessionid);
+                                this.ServerVersion = response.Message.Substring(0, 4);
+                                this.ServerVersionInfo = response.Message.Substring(4);
+                                var p = new TELTANORCommandPacket(TELTANORDataPacketBase.TELTANORPacketTypes.Command, "QQCC", "QCC", "XDS", response.Cmd, response.OPT, response.Status, sessionid);
                                 this.SendToServer(p);
 
                                 break;
@@ -443,9 +443,9 @@ namespace LorroZo.Sockets
 
                                 // This section is the acknowledgement from the above
 
-                                _initialized = false;
+                                _initializing = false;
 
-                                var sk = ProcessFirstResponse(R);
+                                var sk = ProcessFirstResponse(responseText);
                                 sk.SERVER_VERSION = this.ServerVersion;
                                 sk.SERVER_VERSION_INFO = this.ServerVersionInfo;
 
@@ -470,7 +470,7 @@ namespace LorroZo.Sockets
                                 var csa = this.ClientStatusUpdateEvent;
                                 if (csa != null)
                                 {
-                                    csa(this, "Connection problem: {" + Strings.Trim(q.Message));
+                                    csa(this, "Connection problem: {" + Strings.Trim(response.Message));
                                 }
 
                                 //This subroutine initializes the event to notify delegated subscribers that
@@ -478,7 +478,7 @@ namespace LorroZo.Sockets
                                 var cea = this.ClientSocketErrorEvent;
                                 if (cea != null)
                                 {
-                                    cea(this, new ApplicationException(Strings.Trim(q.Message)));
+                                    cea(this, new ApplicationException(Strings.Trim(response.Message)));
                                 }
 
                                 break;
@@ -1047,7 +1047,7 @@ namespace LorroZo.Sockets
                                 // Key Loading Completed ******
 
                                 // Compare all keys
-                                CheckKeyFile2();
+                                RequestKeyIndexes();
 
                                 break;
                             }
@@ -1104,7 +1104,7 @@ namespace LorroZo.Sockets
             }
         }
 
-        private void CheckKeyFile2()
+        private void RequestKeyIndexes()
         {
             try
             {
