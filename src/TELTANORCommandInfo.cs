@@ -212,7 +212,6 @@ namespace LorroZo.Sockets
                     string hold = Message;
                     int cls = Conversions.ToInteger(CompressedLength);
                     string rcs = modGlobal.Decompress(ref hold, ref cls);
-                    this.Message = hold;
                     this.Message = rcs;
                     //Check the size of the message to ensure it's not short
                     if (Information.IsNumeric(Num_Recs))
@@ -261,7 +260,7 @@ namespace LorroZo.Sockets
             {
                 if (Message.Length < 1) { Message = " "; }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Message = " ";
             }
@@ -371,7 +370,7 @@ namespace LorroZo.Sockets
             {
                 cd = modGlobal.StringToByteArrayASCII(ToString());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return cd;

@@ -53,7 +53,7 @@ String strEN_KeyString1, String strEN_KeyString2);
                     }
 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
@@ -153,7 +153,7 @@ String strEN_KeyString1, String strEN_KeyString2);
                         {
                             strTemp = Strings.Mid(CmdString, 1, 10);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -166,7 +166,7 @@ String strEN_KeyString1, String strEN_KeyString2);
                         {
                             strTemp1 = Strings.Mid(CmdString, 1, 8) + "  ";
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -185,7 +185,7 @@ String strEN_KeyString1, String strEN_KeyString2);
                         }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -259,7 +259,7 @@ String strEN_KeyString1, String strEN_KeyString2);
 
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -293,7 +293,7 @@ String strEN_KeyString1, String strEN_KeyString2);
                 outkey2 = outkey2 + 1;
                 GlobalSocketKeys.KeyString2 = EncryptionKeys[outkey2];
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -320,7 +320,7 @@ String strEN_KeyString1, String strEN_KeyString2);
 
                 //Determine how big the output string needs to be, based on the fact that
                 //the encryption DLL works on 8 byte chunks
-                Int64 NoBytes = (long)System.Math.Round(Conversion.Fix((Strings.Len(stringToBeEncrypted) + 7) / 8 * 1.0F) * 8);
+                Int64 NoBytes = (Strings.Len(stringToBeEncrypted) + 7) / 8 * 8;
                 int strLen = Strings.Len(stringToBeEncrypted);
                 string unencrypted = new string(' ', checked((int)NoBytes));
                 unencrypted = Strings.Mid(stringToBeEncrypted, 1, strLen) + unencrypted.Substring(strLen);
@@ -335,12 +335,12 @@ String strEN_KeyString1, String strEN_KeyString2);
                     //finally add the length of the text onto the front
                     opEncryptedString = strLen.ToString().PadLeft(4, '0') + salt1 + encrypted;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -358,7 +358,7 @@ String strEN_KeyString1, String strEN_KeyString2);
             try
             {
                 DecryptedStringLength = (int)System.Math.Round(Conversion.Val(Strings.Mid(OriginalString, 1, 4)));
-                Int64 intLength = (long)System.Math.Round(Conversion.Fix((DecryptedStringLength + 7) / 8 * 1.0F) * 8);
+                Int64 intLength = (DecryptedStringLength + 7) / 8 * 8;
                 string Salt1 = Strings.Mid(OriginalString, 5, 8);
                 string sTemp = Strings.Mid(OriginalString, 13, (int)intLength);
                 if (sTemp.Length < intLength)
@@ -374,12 +374,12 @@ String strEN_KeyString1, String strEN_KeyString2);
                     Sval = TELTANORDecryptString(Salt1, StringToByteArrayASCII(sTemp), into, ref intLength, encryptionKey1, encryptionKey2);
                     DecryptedString = ByteArrayToString(into).Substring(0, DecryptedStringLength);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -399,7 +399,7 @@ String strEN_KeyString1, String strEN_KeyString2);
                 Array.ForEach(byteArray, b => sb.Append(Strings.Chr(b)));
                 retVal = sb.ToString();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -416,11 +416,11 @@ String strEN_KeyString1, String strEN_KeyString2);
             {
                 try
                 {
-                    retVal = new byte[checked(str.Length - 1 + 1)];
+                    retVal = new byte[str.Length];
                     int i = 0;
                     Array.ForEach(str.ToCharArray(), c => retVal[i++] = Convert.ToByte(Strings.Asc(c)));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }

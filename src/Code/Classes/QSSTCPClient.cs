@@ -413,7 +413,7 @@ namespace LorroZo.Sockets
 
                     recvQueueLen = this._clientSocket.GetStream().Read(recvBytes, 0, recvBytes.Length);
 
-                    byte[] recvBuffer = new byte[recvQueueLen - 1 + 1];
+                    byte[] recvBuffer = new byte[recvQueueLen];
 
                     Array.Copy(recvBytes, recvBuffer, recvQueueLen);
 
@@ -589,7 +589,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
             finally
@@ -625,7 +624,7 @@ namespace LorroZo.Sockets
                     return;
                 }
 
-                var byteBlockCopy = new byte[dataBytesLength - 1 + 1];
+                var byteBlockCopy = new byte[dataBytesLength];
 
                 Array.Copy(dataBytes, byteBlockCopy, dataBytesLength);
 
@@ -638,7 +637,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
         }
@@ -710,7 +708,6 @@ namespace LorroZo.Sockets
                             catch (Exception ex)
                             {
                                 ProjectData.SetProjectError(ex);
-                                Exception lex = ex;
                                 ProjectData.ClearProjectError();
                             }
 
@@ -743,7 +740,6 @@ namespace LorroZo.Sockets
                             {
                                 // A subscriber's failure must not end the processor and lose the buffered packets
                                 ProjectData.SetProjectError(ex);
-                                Exception lex = ex;
                                 ProjectData.ClearProjectError();
                             }
 
@@ -756,7 +752,6 @@ namespace LorroZo.Sockets
                             catch (Exception ex)
                             {
                                 ProjectData.SetProjectError(ex);
-                                Exception lex = ex;
                                 ProjectData.ClearProjectError();
                             }
                         }
@@ -767,7 +762,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
         }
@@ -785,7 +779,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
 
                 ProjectData.ClearProjectError();
             }
@@ -840,7 +833,6 @@ namespace LorroZo.Sockets
                 catch (Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    Exception e = ex;
                     ProjectData.ClearProjectError();
                 }
 
@@ -851,11 +843,10 @@ namespace LorroZo.Sockets
             catch (ArgumentNullException ex)
             {
                 ProjectData.SetProjectError(ex);
-                ArgumentNullException e = ex;
                 var csue1 = this.ClientStatusUpdateEvent;
                 if (csue1 != null)
                 {
-                    csue1(this, "ArgumentNullException: {" + e.Message);
+                    csue1(this, "ArgumentNullException: {" + ex.Message);
                 }
 
                 ProjectData.ClearProjectError();
@@ -863,11 +854,10 @@ namespace LorroZo.Sockets
             catch (SocketException ex)
             {
                 ProjectData.SetProjectError(ex);
-                SocketException e = ex;
                 var csue2 = this.ClientStatusUpdateEvent;
                 if (csue2 != null)
                 {
-                    csue2(this, "SocketException: " + e.Message);
+                    csue2(this, "SocketException: " + ex.Message);
                 }
 
                 ProjectData.ClearProjectError();
@@ -924,11 +914,10 @@ namespace LorroZo.Sockets
             catch (ArgumentNullException e)
             {
                 ProjectData.SetProjectError(e);
-                ArgumentNullException ex = e;
                 var csu = this.ClientStatusUpdateEvent;
                 if (csu != null)
                 {
-                    csu(this, "ArgumentNullException: {" + ex.Message);
+                    csu(this, "ArgumentNullException: {" + e.Message);
                 }
 
                 ProjectData.ClearProjectError();
@@ -936,11 +925,10 @@ namespace LorroZo.Sockets
             catch (SocketException e)
             {
                 ProjectData.SetProjectError(e);
-                SocketException ex = e;
                 var csu1 = this.ClientStatusUpdateEvent;
                 if (csu1 != null)
                 {
-                    csu1(this, "SocketException: " + ex.Message);
+                    csu1(this, "SocketException: " + e.Message);
                 }
 
                 ProjectData.ClearProjectError();
@@ -948,11 +936,10 @@ namespace LorroZo.Sockets
             catch (Exception e)
             {
                 ProjectData.SetProjectError(e);
-                Exception ex = e;
                 var csu2 = this.ClientStatusUpdateEvent;
                 if (csu2 != null)
                 {
-                    csu2(this, "ArgumentNullException: {" + ex.Message);
+                    csu2(this, "ArgumentNullException: {" + e.Message);
                 }
 
                 ProjectData.ClearProjectError();
@@ -981,7 +968,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
             return modGlobal.GlobalSocketKeys;
@@ -1013,7 +999,6 @@ namespace LorroZo.Sockets
                                 catch (Exception ex)
                                 {
                                     ProjectData.SetProjectError(ex);
-                                    Exception e = ex;
                                     ProjectData.ClearProjectError();
                                 }
                                 modGlobal.EncryptionKeys.Add(modGlobal.GlobalSocketKeys.KeyIndex1, t);
@@ -1034,7 +1019,6 @@ namespace LorroZo.Sockets
                                 catch (Exception ex)
                                 {
                                     ProjectData.SetProjectError(ex);
-                                    Exception e = ex;
                                     ProjectData.ClearProjectError();
                                 }
                                 modGlobal.EncryptionKeys.Add(modGlobal.GlobalSocketKeys.KeyIndex1, t);
@@ -1075,7 +1059,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
         }
@@ -1099,7 +1082,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
         }
@@ -1113,14 +1095,14 @@ namespace LorroZo.Sockets
                 // Get random key indexes
 
                 VBMath.Randomize();
-                int r = (int)Math.Round(VBMath.Rnd());
+                VBMath.Rnd();
 
                 modGlobal.GlobalSocketKeys.KeyIndex1 = (int)Math.Floor((VBMath.Rnd() * modGlobal.GlobalSocketKeys.NumKeys)) + 1;
 
                 do
                 {
                     VBMath.Randomize();
-                    r = (int)Math.Round(VBMath.Rnd());
+                    VBMath.Rnd();
 
                     modGlobal.GlobalSocketKeys.KeyIndex2 = (int)Math.Floor((VBMath.Rnd() * modGlobal.GlobalSocketKeys.NumKeys)) + 1;
                 }
@@ -1134,7 +1116,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
                 ProjectData.ClearProjectError();
             }
         }
@@ -1161,7 +1142,6 @@ namespace LorroZo.Sockets
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
 
                 ProjectData.ClearProjectError();
             }
