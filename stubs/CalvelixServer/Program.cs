@@ -62,7 +62,7 @@ namespace LorroZo.Sockets.Stubs
             Send(stream, new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "00",
                 SERVER_VERSION + SERVER_VERSION_INFO, false, false), false, false);
 
-            byte[] buffer = new byte[9000];
+            byte[] buffer = new byte[TELTANORDataPacketBase.DEFAULT_PACKET_SIZE];
             int count = stream.Read(buffer, 0, buffer.Length);
             if (count == 0)
             {

@@ -79,7 +79,7 @@ namespace LorroZo.Sockets.Tests
 
         private static TELTANORCommandInfo Read(TcpClient peer)
         {
-            byte[] buffer = new byte[9000];
+            byte[] buffer = new byte[TELTANORDataPacketBase.DEFAULT_PACKET_SIZE];
             int count = peer.GetStream().Read(buffer, 0, buffer.Length);
             return new TELTANORCommandInfo(modGlobal.ByteArrayToString(buffer[..count]));
         }

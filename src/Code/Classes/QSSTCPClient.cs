@@ -404,7 +404,7 @@ namespace LorroZo.Sockets
 
             string responseText = string.Empty;
             int recvQueueLen = 0;
-            byte[] recvBytes = new byte[9000];
+            byte[] recvBytes = new byte[TELTANORDataPacketBase.DEFAULT_PACKET_SIZE];
 
             while (!this._stopListening)
             {
