@@ -60,62 +60,13 @@ namespace LorroZo.Sockets
             hold_Message = string.Empty;
         }
 
-        public TELTANORCommandInfo(string msg)
+        public TELTANORCommandInfo(string msg) : this()
         {
-            hold_Task_App = Strings.Space(4);
-            hold_filler1 = Strings.Space(1);
-            hold_Task_Module = Strings.Space(8);
-            hold_filler2 = Strings.Space(1);
-            hold_Task_Task = Strings.Space(16);
-            hold_Cmd = Strings.Space(2);
-            hold_Option = Strings.Space(2);
-            hold_Status = Strings.Space(2);
-            hold_Encrypt = Strings.Space(1);
-            hold_CompressData = Strings.Space(1);
-            hold_Parm2_1 = Strings.Space(2);
-            hold_Parm2_2 = Strings.Space(2);
-            hold_Parm2_3 = Strings.Space(2);
-            hold_CompressedLength = Strings.Space(4);
-            hold_Parm4_2 = Strings.Space(4);
-            hold_Parm4_3 = Strings.Space(4);
-            hold_Parm6_1 = Strings.Space(6);
-            hold_Parm6_2 = Strings.Space(6);
-            hold_Parm6_3 = Strings.Space(6);
-            hold_Rec_Size = Strings.Space(4);
-            hold_Num_Recs = Strings.Space(4);
-            hold_Database = Strings.Space(8);
-            hold_Record_Name = Strings.Space(16);
-            hold_Message = string.Empty;
             this.Parse(msg);
         }
 
-        public TELTANORCommandInfo(string appName, string moduleName, string taskName, string cmd, string opt, string sts, string msg, bool encrypt, bool compress)
+        public TELTANORCommandInfo(string appName, string moduleName, string taskName, string cmd, string opt, string sts, string msg, bool encrypt, bool compress) : this()
         {
-            hold_Task_App = Strings.Space(4);
-            hold_filler1 = Strings.Space(1);
-            hold_Task_Module = Strings.Space(8);
-            hold_filler2 = Strings.Space(1);
-            hold_Task_Task = Strings.Space(16);
-            hold_Cmd = Strings.Space(2);
-            hold_Option = Strings.Space(2);
-            hold_Status = Strings.Space(2);
-            hold_Encrypt = Strings.Space(1);
-            hold_CompressData = Strings.Space(1);
-            hold_Parm2_1 = Strings.Space(2);
-            hold_Parm2_2 = Strings.Space(2);
-            hold_Parm2_3 = Strings.Space(2);
-            hold_CompressedLength = Strings.Space(4);
-            hold_Parm4_2 = Strings.Space(4);
-            hold_Parm4_3 = Strings.Space(4);
-            hold_Parm6_1 = Strings.Space(6);
-            hold_Parm6_2 = Strings.Space(6);
-            hold_Parm6_3 = Strings.Space(6);
-            hold_Rec_Size = Strings.Space(4);
-            hold_Num_Recs = Strings.Space(4);
-            hold_Database = Strings.Space(8);
-            hold_Record_Name = Strings.Space(16);
-            hold_Message = string.Empty;
-
             Task_App = appName;
             Task_Module = moduleName;
             Task_Task = taskName;
@@ -127,33 +78,8 @@ namespace LorroZo.Sockets
             CompressData = compress ? "Y" : "X";
         }
 
-        public TELTANORCommandInfo(string appName, string moduleName, string taskName, string cmd, string opt, string sts, string msg, bool encrypt, bool compress, string database, string record_name)
+        public TELTANORCommandInfo(string appName, string moduleName, string taskName, string cmd, string opt, string sts, string msg, bool encrypt, bool compress, string database, string record_name) : this()
         {
-            hold_Task_App = Strings.Space(4);
-            hold_filler1 = Strings.Space(1);
-            hold_Task_Module = Strings.Space(8);
-            hold_filler2 = Strings.Space(1);
-            hold_Task_Task = Strings.Space(16);
-            hold_Cmd = Strings.Space(2);
-            hold_Option = Strings.Space(2);
-            hold_Status = Strings.Space(2);
-            hold_Encrypt = Strings.Space(1);
-            hold_CompressData = Strings.Space(1);
-            hold_Parm2_1 = Strings.Space(2);
-            hold_Parm2_2 = Strings.Space(2);
-            hold_Parm2_3 = Strings.Space(2);
-            hold_CompressedLength = Strings.Space(4);
-            hold_Parm4_2 = Strings.Space(4);
-            hold_Parm4_3 = Strings.Space(4);
-            hold_Parm6_1 = Strings.Space(6);
-            hold_Parm6_2 = Strings.Space(6);
-            hold_Parm6_3 = Strings.Space(6);
-            hold_Rec_Size = Strings.Space(4);
-            hold_Num_Recs = Strings.Space(4);
-            hold_Database = Strings.Space(8);
-            hold_Record_Name = Strings.Space(16);
-            hold_Message = string.Empty;
-
             Task_App = appName;
             Task_Module = moduleName;
             Task_Task = taskName;
