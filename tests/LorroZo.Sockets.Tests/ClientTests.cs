@@ -48,21 +48,26 @@ namespace LorroZo.Sockets.Tests
             return client;
         }
 
-        // Plays a server's version step and acknowledgement, announcing numKeys keys, and hands back the server's end of the connection.
-        private TcpClient Handshake(QSSTCPClient client, int numKeys)
+        // Connects the client to a fake server and hands back the server's end of the connection.
+        private static TcpClient Accept(QSSTCPClient client)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            TcpClient peer;
             try
             {
                 client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null);
-                peer = listener.AcceptTcpClient();
+                return listener.AcceptTcpClient();
             }
             finally
             {
                 listener.Stop();
             }
+        }
+
+        // Plays a server's version step and acknowledgement, announcing numKeys keys, and hands back the server's end of the connection.
+        private TcpClient Handshake(QSSTCPClient client, int numKeys)
+        {
+            TcpClient peer = Accept(client);
             peer.GetStream().ReadTimeout = (int)Wait.TotalMilliseconds;
             Write(peer, new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "00", "0100Fake server", false, false).ToString());
             Read(peer);
@@ -210,24 +215,13 @@ namespace LorroZo.Sockets.Tests
         [Fact]
         public void OtherStatusAtVersionStepRaisesSocketError()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
-            {
-                QSSTCPClient client = NewClient();
-                client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null);
-                using TcpClient peer = listener.AcceptTcpClient();
-                byte[] busy = new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "09", "Server busy", false, false).GetBytes();
-                peer.GetStream().Write(busy, 0, busy.Length);
+            using TcpClient peer = Accept(NewClient());
+            byte[] busy = new TELTANORCommandInfo("QCC", "CALVELIX", "VERSION", "01", "01", "09", "Server busy", false, false).GetBytes();
+            peer.GetStream().Write(busy, 0, busy.Length);
 
-                Exception error = Next(_errors);
-                Assert.IsType<ApplicationException>(error);
-                Assert.Equal("Server busy", error.Message);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            Exception error = Next(_errors);
+            Assert.IsType<ApplicationException>(error);
+            Assert.Equal("Server busy", error.Message);
         }
 
         [Fact]
